@@ -1,0 +1,8 @@
+namespace Communication
+{
+    public struct DeleteMusicInfo
+    {
+        public long id;
+        public string path;
+    };
+}
