@@ -2093,7 +2093,7 @@ namespace Communication
                 FileStream writefs;
                 try
                 {
-                    writefs = new FileStream(SaveFilePath + "\\" + FileName, FileMode.Create, FileAccess.Write);
+                    writefs = new FileStream(Path.Combine(SaveFilePath, FileName), FileMode.Create, FileAccess.Write);
                 }
                 catch (Exception ex)
                 {
@@ -2562,7 +2562,7 @@ namespace Communication
                 do
                 {
                     rec = socket.Receive(Recdata, Recdata.Length, SocketFlags.None);
-                    writefile(Recdata);
+                    writefile(Recdata.Take(rec).ToArray());
                     currentsize += rec;
                     info.numerator = currentsize;
                     info.denominator = size;

@@ -12,4 +12,9 @@ namespace Communication
             set { _isConnected = value; }
         }
     }
+
+    /// <summary>
+    /// 断线后询问是否重连
+    /// </summary>
+    public delegate bool ReConnSucessHandler();
 }

@@ -167,4 +167,39 @@ namespace Communication
         public int index;          // 已处理条数
         public int num;          // 每次的进度数
     }
+
+    /// <summary>
+    /// 后台工作
+    /// </summary>
+    public delegate void DoWorkHandler(object sender, DoWorkEventArgs e);
+
+    /// <summary>
+    /// 进度改变
+    /// </summary>
+    public delegate void ProgressChangedHandler(object sender, ProgressChangedEventArgs e);
+
+    /// <summary>
+    /// 进度通知
+    /// </summary>
+    public delegate void SetProgress(ProgressInfo info);
+
+    /// <summary>
+    /// 写文件
+    /// </summary>
+    public delegate void WriteFile(byte[] data);
+
+    /// <summary>
+    /// 读文件，返回读取的字节数（0为结束）
+    /// </summary>
+    public delegate int ReadFile(byte[] data);
+
+    /// <summary>
+    /// 是否取消
+    /// </summary>
+    public delegate bool WorkCancel();
+
+    /// <summary>
+    /// 暂停
+    /// </summary>
+    public delegate void WorkPause();
 }

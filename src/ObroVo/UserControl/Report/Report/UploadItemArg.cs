@@ -33,4 +33,14 @@ namespace Communication
             set { _uptotal = value; }
         }
     }
+
+    /// <summary>
+    /// 上传文件类型
+    /// </summary>
+    public enum eUPFileType
+    {
+        壁纸 = 0,
+        图书 = 3,
+        视频 = 4
+    }
 }
