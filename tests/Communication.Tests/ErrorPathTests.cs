@@ -1,6 +1,8 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -76,9 +78,35 @@ namespace Communication.Tests
 
             Assert.False(phone.DelVideoFromPhone("video/a.mp4", out resultinfo));
             Assert.NotEmpty(resultinfo);
+            Assert.False(phone.AppOper(1, out resultinfo));
+            Assert.NotEmpty(resultinfo);
             Assert.Null(phone.GetPhoneDetailInfo());
             Assert.False(phone.ExportMusic("music/a.mp3", p => { }, data => { }));
             Assert.False(new LongConnectPhone("127.0.0.1", port).ConnectPhone());
+        }
+
+        [Fact]
+        public void PhoneGoingAwayHalfWayThroughAnExport()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var phone = new SortConnectPhone("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    string request = "";
+                    while (!request.EndsWith("&?&"))
+                    {
+                        request += (char)stream.ReadByte();
+                    }
+                    stream.Write(new byte[] { 0, 0, 0, 0, 0, 0, 0, 100, 1, 2, 3 }, 0, 11);
+                }
+            });
+
+            Assert.False(phone.ExportMusic("music/a.mp3", p => { }, data => { }));
+            listener.Stop();
         }
 
         [Fact]

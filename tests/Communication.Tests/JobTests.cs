@@ -3,6 +3,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Communication;
@@ -232,6 +234,25 @@ namespace Communication.Tests
             Assert.True(closed.ConnectPhone());
             closed.CloseConect();
             Assert.False(closedGone.WaitOne(1000));
+
+            // 重连后手机正常关闭连接：只报告一次
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var again = new LongConnectPhone("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            int reports = 0;
+            again.DisconectEvent += (s, e) => Interlocked.Increment(ref reports);
+            again.ReConnEvent += () => true;
+            Assert.True(again.ConnectPhone());
+            var first = listener.AcceptTcpClient();
+            first.Client.LingerState = new LingerOption(true, 0);
+            first.Client.Close();
+            var second = listener.AcceptTcpClientAsync();
+            Assert.True(second.Wait(5000));
+            second.Result.Close();
+            Assert.True(WaitFor(() => reports > 0));
+            Thread.Sleep(1000);
+            Assert.Equal(1, reports);
+            listener.Stop();
         }
 
         [Fact]

@@ -167,8 +167,7 @@ namespace Communication
         public bool AppOper(int opertype, out string resultinfo)
         {
             resultinfo = "";
-            AppFtpOper(opertype, out resultinfo);
-            return true;
+            return AppFtpOper(opertype, out resultinfo);
         }
 
         /// <summary>
@@ -278,6 +277,7 @@ namespace Communication
                     {
                         try
                         {
+                            tempmem.Position = 0;
                             iconimag = Image.FromStream(tempmem);
                             resultinfo = "";
                             return true;
@@ -1992,6 +1992,7 @@ namespace Communication
                     {
                         try
                         {
+                            tempmem.Position = 0;
                             Image img = Image.FromStream(tempmem);
                             if (itype == 1)//缩放图片功能用
                             {
@@ -2014,7 +2015,7 @@ namespace Communication
                             }
                             else
                             {
-                                picData = Image.FromStream(tempmem);
+                                picData = img;
                             }
 
                             resultinfo = "";
@@ -2571,7 +2572,7 @@ namespace Communication
                     progress(info);
                 } while (currentsize < size && rec > 0);
 
-                return true;
+                return currentsize >= size;
 
                 #endregion 接受返回结果
             }

@@ -158,8 +158,8 @@ namespace Communication
                     {
                         if (disconnectHandler != null)
                             disconnectHandler.BeginInvoke(this, new LongConEventArg(), null, null);
-                        break;
                     }
+                    break;      // 重连成功时由新线程接收
                 }
             }
         }
