@@ -9,8 +9,6 @@ using System.Drawing;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Threading;
-
-using System.Runtime.CompilerServices;
 namespace Communication
 {
     /// <summary>
@@ -50,7 +48,6 @@ namespace Communication
         /// 克隆
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SortConnectPhone Clone()
         {
             return new SortConnectPhone(ip, port);
@@ -63,7 +60,6 @@ namespace Communication
         /// </summary>
         /// <param name="strIP">服务端IP</param>
         /// <param name="intport">服务端通信端口</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SortConnectPhone(string strIP, int intport)
         {
             ip = strIP;
@@ -73,7 +69,6 @@ namespace Communication
         /// <summary>
         /// 连接手机
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ConnectPhone()
         {
             return true;
@@ -82,7 +77,6 @@ namespace Communication
         /// <summary>
         /// 断开与手机连接
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CloseConnect()
         {
             return true;
@@ -94,7 +88,6 @@ namespace Communication
         /// <param name="opertype">1关机2未指定（默认关机）</param>
         /// <param name="resultinfo">成功:"",失败:为错误原因</param>
         /// <returns>成功，失败</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool AppFtpOper(int opertype, out string resultinfo)
         {
             resultinfo = "";
@@ -163,7 +156,6 @@ namespace Communication
         /// <param name="opertype">1打开App 2删除App</param>
         /// <param name="resultinfo">成功:"",失败:为错误原因</param>
         /// <returns>成功，失败</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AppOper(int opertype, out string resultinfo)
         {
             resultinfo = "";
@@ -177,7 +169,6 @@ namespace Communication
         /// <param name="AppPack">应用packagename</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetAppIcon(out Image iconimag, string AppPack, out string resultinfo)
         {
             iconimag = null;
@@ -320,7 +311,6 @@ namespace Communication
         /// <param name="listvidoinfo">视频列表</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetVideoListInfo(out List<videoinfodata> listvidoinfo, out string resultinfo)
         {
             listvidoinfo = null;
@@ -447,7 +437,6 @@ namespace Communication
         /// <param name="VideoPath">视频文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddNewVideoToPhone(string VideoName, string VideoPath, out string resultinfo, ref BackgroundWorker work, ref BackWorker back_work)
         {
             resultinfo = "";
@@ -730,7 +719,6 @@ namespace Communication
         /// <param name="Filepath">视频文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DelVideoFromPhone(string Filepath, out string resultinfo)
         {
             resultinfo = "";
@@ -862,7 +850,6 @@ namespace Communication
         /// <param name="listbookinfo">图书列表</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetBookList(out List<bookinfodata> listbookinfo, out string resultinfo)
         {
             listbookinfo = null;
@@ -990,7 +977,6 @@ namespace Communication
         /// <param name="bookpath">图书文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddNewBookToPhone(string bookName, string bookpath, out string resultinfo, ref BackgroundWorker work, ref BackWorker back_work)
         {
             resultinfo = "";
@@ -1247,7 +1233,6 @@ namespace Communication
         /// <param name="Filepath">图书文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DelBookFromPhone(string Filepath, out string resultinfo)
         {
             resultinfo = "";
@@ -1378,7 +1363,6 @@ namespace Communication
         /// <param name="picNamelist">壁纸列表</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetPicNameList(out List<pictureItemInfo> picNamelist, int PicType, out string resultinfo)
         {
             picNamelist = null;
@@ -1517,7 +1501,6 @@ namespace Communication
         /// <param name="Picpath">壁纸文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddNewPicture(string PicName, string Picpath, out string resultinfo, ref BackgroundWorker work, ref BackWorker back_work)
         {
             resultinfo = "";
@@ -1757,7 +1740,6 @@ namespace Communication
         /// <param name="Filepath">壁纸文件全路径</param>
         /// <param name="resultinfo">错误信息</param>
         /// <returns>成功true 失败false</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DelPictureFromPhone(string Filepath, out string resultinfo)
         {
             resultinfo = "";
@@ -1883,14 +1865,12 @@ namespace Communication
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public long byte2Long(byte[] b)
         {
             return (b[0] & 0xFF) << 24 | (b[1] & 0xFF) << 16 | (b[2] & 0xFF) << 8 | b[3] & 0xFF |
                     (b[4] & 0xFF) << 24 | (b[5] & 0xFF) << 16 | (b[6] & 0xFF) << 8 | b[7] & 0xFF;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetPicImageInfo(out Image picData, string Filepath, int itype, out string resultinfo)
         {
             resultinfo = "";
@@ -2053,7 +2033,6 @@ namespace Communication
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ExportFile(int ExportFileType, string FileName, string FilePath, string SaveFilePath, out string resultinfo)
         {
             resultinfo = "";
@@ -2234,7 +2213,6 @@ namespace Communication
         /// 获取手机详细信息
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PhoneInfo GetPhoneDetailInfo()
         {
             var msg = new CmdGetPhoneInfo
@@ -2247,7 +2225,6 @@ namespace Communication
         /// 获取应用列表
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<appinfoNamedata> GetAppListInfo(int type)
         {
             var msg = new CmdGetAppInfo
@@ -2262,7 +2239,6 @@ namespace Communication
         /// </summary>
         /// <param name="type">查询类型（0全部；1黑名单）</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Contact> GetContactList(int type)
         {
             var msg = new CmdGetContactList
@@ -2276,7 +2252,6 @@ namespace Communication
         /// 获取手机音乐列表
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Music> GetMusicList()
         {
             var msg = new CmdGetMusicList
@@ -2292,7 +2267,6 @@ namespace Communication
         /// <param name="progress"></param>
         /// <param name="write"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ExportMusic(string path, SetProgress progress, WriteFile write)
         {
             var cmd = new CmdExportMusic { path = path };
@@ -2304,7 +2278,6 @@ namespace Communication
         /// </summary>
         /// <param name="path">文件名</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddMusic(string path)
         {
             var cmd = new CmdScannerMusic { path = path };
@@ -2319,7 +2292,6 @@ namespace Communication
         /// <param name="progress"></param>
         /// <param name="read"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddMusic(string name, long size, SetProgress progress, ReadFile read, WorkCancel cancel, WorkPause pause)
         {
             var cmd = new CmdAddMusic { name = name, size = size };
@@ -2331,7 +2303,6 @@ namespace Communication
         /// </summary>
         /// <param name="info"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool DeleteMusic(DeleteMusicInfo info)
         {
             var cmd = new CmdDeleteMusic { musicid = info.id, path = info.path };
@@ -2345,7 +2316,6 @@ namespace Communication
         /// <param name="provinceId">省ID</param>
         /// <param name="packageName">应用包名列表</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SendPackageNameList(string userId, string provinceId, List<string> packageName)
         {
             var cmd = new CmdSendForceAppPackage
@@ -2361,7 +2331,6 @@ namespace Communication
         /// 建立socket连接通道
         /// </summary>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Socket GetSocket()
         {
             Socket sock = null;
@@ -2393,7 +2362,6 @@ namespace Communication
         /// <typeparam name="D"></typeparam>
         /// <param name="send"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private T GetPhoneData<T, D>(D send)
         {
             Socket socket = null;
@@ -2495,7 +2463,6 @@ namespace Communication
         /// <param name="progress">进度通知</param>
         /// <param name="writefile">写文件</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetPhoneBigData<T>(T send, SetProgress progress, WriteFile writefile)
         {
             Socket socket = null;
@@ -2601,7 +2568,6 @@ namespace Communication
         /// <param name="cancel">是否取消</param>
         /// <param name="pause">暂停</param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool AddBigDataToPhone<T>(T send, long fileSize, SetProgress progress, ReadFile readFile, WorkCancel cancel, WorkPause pause)
         {
             if (readFile == null || cancel == null)
