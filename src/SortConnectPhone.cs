@@ -113,8 +113,6 @@ namespace Communication
                     return false;
                 }
 
-                var builder = new StringBuilder();
-
                 //需要发送的数据
                 Communication.CmdFtp ftp = new CmdFtp();
                 ftp.type = opertype;
@@ -212,7 +210,6 @@ namespace Communication
 
                 #endregion 建立socket连接
 
-                var builder = new StringBuilder();
                 MemoryStream tempmem = new MemoryStream();
 
                 //需要发送的数据
@@ -565,7 +562,7 @@ namespace Communication
                     string upfilename = Path.GetFileName(VideoPath);
 
                     byte[] databyte = new byte[1024];
-                    int readLen = fs.Read(databyte, 0, 1024);
+                    int readLen = fs.Read(databyte, 0, databyte.Length);
                     long currlen = 0;
                     while (readLen > 0)
                     {
@@ -615,12 +612,11 @@ namespace Communication
                             tempup.FileType = (int)eUPFileType.视频;
                             tempup.FileName = upfilename;
                             tempup.UpTotal = currlen;
-                            int percent = (int)(currlen * 100 / totalsize * 100 / 100);
-                            tempup.Percent = percent;
+                            tempup.Percent = (int)(currlen * 100 / totalsize);
                             UpFileEvent.BeginInvoke(this, tempup, null, null);
                         }
 
-                        readLen = fs.Read(databyte, 0, 1024);
+                        readLen = fs.Read(databyte, 0, databyte.Length);
                     }
                     if (fs != null)
                         fs.Close();
@@ -672,8 +668,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -803,8 +798,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -1086,7 +1080,7 @@ namespace Communication
                 {
                     fs = new FileStream(bookpath, FileMode.Open);
                     byte[] databyte = new byte[1024];
-                    int readLen = fs.Read(databyte, 0, 1024);
+                    int readLen = fs.Read(databyte, 0, databyte.Length);
                     long currlen = 0;
                     while (readLen > 0)
                     {
@@ -1135,12 +1129,11 @@ namespace Communication
                             tempup.FileType = (int)eUPFileType.图书;
                             tempup.FileName = bookName;
                             tempup.UpTotal = currlen;
-                            int percent = (int)(currlen * 100 / totalsize * 100 / 100);
-                            tempup.Percent = percent;
+                            tempup.Percent = (int)(currlen * 100 / totalsize);
                             UpFileEvent(this, tempup);
                         }
 
-                        readLen = fs.Read(databyte, 0, 1024);
+                        readLen = fs.Read(databyte, 0, databyte.Length);
                     }
                     if (fs != null)
                         fs.Close();
@@ -1184,8 +1177,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -1316,8 +1308,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -1593,7 +1584,7 @@ namespace Communication
                 {
                     fs = new FileStream(Picpath, FileMode.Open);
                     byte[] databyte = new byte[1024];
-                    int readLen = fs.Read(databyte, 0, 1024);
+                    int readLen = fs.Read(databyte, 0, databyte.Length);
                     long currlen = 0;
                     while (readLen > 0)
                     {
@@ -1637,12 +1628,11 @@ namespace Communication
                             tempup.FileType = (int)eUPFileType.壁纸;
                             tempup.FileName = PicName;
                             tempup.UpTotal = currlen;
-                            int percent = (int)(currlen * 100 / totalsize * 100 / 100);
-                            tempup.Percent = percent;
+                            tempup.Percent = (int)(currlen * 100 / totalsize);
                             UpFileEvent(this, tempup);
                         }
 
-                        readLen = fs.Read(databyte, 0, 1024);
+                        readLen = fs.Read(databyte, 0, databyte.Length);
                     }
                     if (fs != null)
                         fs.Close();
@@ -1691,8 +1681,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -1824,8 +1813,7 @@ namespace Communication
                             string sreResult = getrec.Substring(0, end);
                             try
                             {
-                                bool result = Convert.ToBoolean(sreResult);
-                                return result;
+                                return Convert.ToBoolean(sreResult);
                             }
                             catch (Exception ex)
                             {
@@ -1875,7 +1863,6 @@ namespace Communication
         {
             resultinfo = "";
             picData = null;
-            picData = null;
             Socket sockctrl = null;
             try
             {
@@ -1914,7 +1901,6 @@ namespace Communication
 
                 #endregion 建立socket连接
 
-                var builder = new StringBuilder();
                 MemoryStream tempmem = new MemoryStream();
                 //需要发送的数据
                 Communication.CmdGetPicImg sendInfo = new Communication.CmdGetPicImg();
@@ -2089,7 +2075,6 @@ namespace Communication
                 switch (ExportFileType)
                 {
                     case 0://壁纸
-                        var builder = new StringBuilder();
                         //需要发送的数据
                         Communication.CmdGetPicImg sendInfo = new Communication.CmdGetPicImg();
                         sendInfo.path = FilePath;
@@ -2139,11 +2124,10 @@ namespace Communication
 
                                 if (ExportEvent != null && filesize != 0)
                                 {
-                                    int percent = (int)(totalsize * 100 / filesize * 100 / 100);
                                     ExportFileEventArgs export = new ExportFileEventArgs();
                                     export.FileName = FileName;
                                     export.FileType = ExportFileType;
-                                    export.Percent = percent;
+                                    export.Percent = (int)(totalsize * 100 / filesize);
                                     export.ExportTotal = totalsize;
                                     ExportEvent.Invoke(this, export);
                                 }
@@ -2164,11 +2148,10 @@ namespace Communication
                         {
                             if (ExportEvent != null && filesize != 0)
                             {
-                                int percent = (int)(totalsize * 100 / filesize * 100 / 100);
                                 ExportFileEventArgs export = new ExportFileEventArgs();
                                 export.FileName = FileName;
                                 export.FileType = ExportFileType;
-                                export.Percent = percent;
+                                export.Percent = (int)(totalsize * 100 / filesize);
                                 ExportEvent.BeginInvoke(this, export, null, null);
                             }
                             try
@@ -2215,9 +2198,7 @@ namespace Communication
         /// <returns></returns>
         public PhoneInfo GetPhoneDetailInfo()
         {
-            var msg = new CmdGetPhoneInfo
-            {
-            };
+            var msg = new CmdGetPhoneInfo();
             return GetPhoneData<PhoneInfo, CmdGetPhoneInfo>(msg);
         }
 
@@ -2254,9 +2235,7 @@ namespace Communication
         /// <returns></returns>
         public List<Music> GetMusicList()
         {
-            var msg = new CmdGetMusicList
-            {
-            };
+            var msg = new CmdGetMusicList();
             return GetPhoneData<List<Music>, CmdGetMusicList>(msg);
         }
 
@@ -2385,10 +2364,8 @@ namespace Communication
                     return default(T);
                 }
                 json += key;
-                byte[] buffer = null;
-                buffer = Encoding.UTF8.GetBytes(json);
-                int sendLen = 0;
-                sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
+                byte[] buffer = Encoding.UTF8.GetBytes(json);
+                int sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
                 while (sendLen < buffer.Length)
                 {
                     sendLen = socket.Send(buffer, buffer.Length - sendLen, SocketFlags.None);
@@ -2486,10 +2463,8 @@ namespace Communication
                     return false;
                 }
                 json += key;
-                byte[] buffer = null;
-                buffer = Encoding.UTF8.GetBytes(json);
-                int sendLen = 0;
-                sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
+                byte[] buffer = Encoding.UTF8.GetBytes(json);
+                int sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
                 while (sendLen < buffer.Length)
                 {
                     sendLen = socket.Send(buffer, buffer.Length - sendLen, SocketFlags.None);
@@ -2595,10 +2570,8 @@ namespace Communication
                     return false;
                 }
                 json += key;
-                byte[] buffer = null;
-                buffer = Encoding.UTF8.GetBytes(json);
-                int sendLen = 0;
-                sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
+                byte[] buffer = Encoding.UTF8.GetBytes(json);
+                int sendLen = socket.Send(buffer, buffer.Length, SocketFlags.None);
                 while (sendLen < buffer.Length)
                 {
                     sendLen = socket.Send(buffer, buffer.Length - sendLen, SocketFlags.None);
