@@ -103,9 +103,9 @@ namespace Communication
                     }
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -198,9 +198,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -329,9 +329,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -381,10 +381,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                listvidoinfo = JsonConvert.DeserializeObject<List<videoinfodata>>(sreResult);
+                                listvidoinfo = JsonConvert.DeserializeObject<List<videoinfodata>>(strResult);
                                 return true;
                             }
                             catch (Exception ex)
@@ -467,11 +467,11 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     if (work.CancellationPending)
                         return false;
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -665,10 +665,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -743,9 +743,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -795,10 +795,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -865,9 +865,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -917,10 +917,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                listbookinfo = JsonConvert.DeserializeObject<List<bookinfodata>>(sreResult);
+                                listbookinfo = JsonConvert.DeserializeObject<List<bookinfodata>>(strResult);
                                 return true;
                             }
                             catch (Exception ex)
@@ -1004,11 +1004,11 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     if (work.CancellationPending)
                         return false;
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -1174,10 +1174,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -1254,9 +1254,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -1305,10 +1305,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -1385,9 +1385,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -1438,10 +1438,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                picNamelist = JsonConvert.DeserializeObject<List<pictureItemInfo>>(sreResult);
+                                picNamelist = JsonConvert.DeserializeObject<List<pictureItemInfo>>(strResult);
                                 return true;
                             }
                             catch (Exception ex)
@@ -1525,11 +1525,11 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     if (work.CancellationPending)
                         return false;
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -1678,10 +1678,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -1758,9 +1758,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -1810,10 +1810,10 @@ namespace Communication
                             //重builder中移除掉已得到的记录
                             builder.Remove(0, end + key.Length);
                             //取得完整的结果信息
-                            string sreResult = getrec.Substring(0, end);
+                            string strResult = getrec.Substring(0, end);
                             try
                             {
-                                return Convert.ToBoolean(sreResult);
+                                return Convert.ToBoolean(strResult);
                             }
                             catch (Exception ex)
                             {
@@ -1889,9 +1889,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -2044,9 +2044,9 @@ namespace Communication
                     if (string.IsNullOrEmpty(ip) || port < 0)
                         return false;
 
-                    var endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                    var endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                     sockctrl = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    sockctrl.Connect(endpPor);
+                    sockctrl.Connect(endPoint);
                 }
                 catch (SocketException sockEx)
                 {
@@ -2319,9 +2319,9 @@ namespace Communication
                 {
                     return sock;
                 }
-                IPEndPoint endpPor = new IPEndPoint(IPAddress.Parse(ip), port);
+                IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(ip), port);
                 sock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                sock.Connect(endpPor);
+                sock.Connect(endPoint);
                 sock.SendTimeout = 60000;
                 sock.ReceiveTimeout = 60000;
             }
