@@ -1,6 +1,6 @@
 // 手机端应用的替身（stand-in），不是真正的手机端程序：
 // a stand-in for the phone-side app, a TCP server on 127.0.0.1 whose storage is a folder.
-// It answers the commands of ../shared/protocol.md from what the folder holds.
+// It answers the library's commands from what the folder holds.
 using System;
 using System.Collections.Generic;
 using System.IO;

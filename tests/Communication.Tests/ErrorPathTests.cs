@@ -12,7 +12,7 @@ using Xunit;
 namespace Communication.Tests
 {
     /// <summary>
-    /// 代码检查的错误情况（../shared/jobs.md）
+    /// 代码检查的错误情况
     /// </summary>
     public class ErrorPathTests : PhoneFixture
     {

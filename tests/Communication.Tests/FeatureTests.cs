@@ -14,9 +14,9 @@ using Xunit;
 namespace Communication.Tests
 {
     /// <summary>
-    /// 每项功能一个测试（../shared/jobs.md）
+    /// 每项功能一个测试
     /// </summary>
-    public class JobTests : PhoneFixture
+    public class FeatureTests : PhoneFixture
     {
         [Fact]
         public void PhoneDetailsCountTheStorage()
