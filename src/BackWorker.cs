@@ -114,7 +114,7 @@ namespace Communication
 
             if (runWorkerCompletedEventHandler != null)
             {
-                worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(runWorkerCompletedEventHandler);
+                worker.RunWorkerCompleted += runWorkerCompletedEventHandler;
             }
 
             worker.RunWorkerAsync(workerArgs);
